@@ -267,6 +267,20 @@ namespace ZALLAFEN.PrivacyFence.Models
         public string Name { get; set; }
     }
 
+    /// <summary>
+    /// Where a Link's shortcut lies.
+    /// </summary>
+    public enum LinkLocations
+    {
+        Desktop,
+        StartMenu
+    }
+
+    public class Publisher
+    {
+        public string Name { get; set; }
+    }
+
     public class Product : NotifyPropertyChangedBase
     {
         private string _Name;

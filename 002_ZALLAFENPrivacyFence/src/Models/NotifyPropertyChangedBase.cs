@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.ComponentModel;
 
-namespace ZALLAFEN.PrivacyFence.UI.Models
+namespace ZALLAFEN.PrivacyFence.Models
 {
     public abstract class NotifyPropertyChangedBase : INotifyPropertyChanged
     {
