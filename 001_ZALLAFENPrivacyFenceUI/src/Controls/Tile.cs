@@ -3,6 +3,7 @@ using System.Windows.Media;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.ComponentModel;
+using ZALLAFEN.PrivacyFence.Models;
 using ZALLAFEN.PrivacyFence.UI.Models;
 
 namespace ZALLAFEN.PrivacyFence.UI.Controls

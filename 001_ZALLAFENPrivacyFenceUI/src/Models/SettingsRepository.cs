@@ -266,9 +266,9 @@ namespace ZALLAFEN.PrivacyFence.UI.Models
 									where string.Compare(ext.Extension, storedExtension, true) == 0
 									select ext.FileType).FirstOrDefault();
 
-					// type can be null here, so a program created for an unknown extension may
-					// receive a null entry; the tile check below skips null.
-					if (addedNewFileType && !program.FileTypes.Contains(type))
+					// type is null for an extension that the scanner doesn't know, which is skipped
+					// here as in the tile check below.
+					if (addedNewFileType && type != null && !program.FileTypes.Contains(type))
 						program.FileTypes.Add(type);
 
 					if (type != null && !(from t in programTile.AllowedFileTypes
@@ -673,13 +673,13 @@ namespace ZALLAFEN.PrivacyFence.UI.Models
 					scanner.Programs.Add(program);
 				}
 
-				// First throws when the extension is not among the scanner's extensions, unlike
-				// Load, which skips unknown ones.
+				// A rule for an extension that the scanner doesn't know is skipped, as in Load.
 				FileType type = (from f in scanner.FileExtensions
 								where string.Compare(f.Extension, trimmedExtensionName, true) == 0
-								select f.FileType).First();
+								select f.FileType).FirstOrDefault();
 
-				AddAllowedFileTypeToTrustedApplication(program, type);
+				if (type != null)
+					AddAllowedFileTypeToTrustedApplication(program, type);
 			}
 		}
 
@@ -723,9 +723,10 @@ namespace ZALLAFEN.PrivacyFence.UI.Models
 
 				FileExtension ext = (from f in scanner.FileExtensions
 									 where string.Compare(f.Extension, trimmedExtensionName, true) == 0
-									 select f).First();
+									 select f).FirstOrDefault();
 
-				AddBlockedFileExtensionToApplication(program, ext);
+				if (ext != null)
+					AddBlockedFileExtensionToApplication(program, ext);
 			}
 		}
 	}
