@@ -128,16 +128,17 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
                     // they never get a list entry.
                     if ((true == item.IsSigned) && (trustSignedApplications != false))
                     {
-                        item.Status = ConversationItem.Statuses.Allowed;
-                        item.UserResponse = ConversationItem.UserResponses.SignedTrustedProcessApproved;
+                        item.Status = ConversationItem.Statuses.Allow;
+                        item.UserResponse = ConversationItem.UserResponses.Signed;
                         database.UpdatePendingConverstation(item);
                     }
                     else if ("Remote" == item.ProcessName)
                     {
                         // Requests from a process named exactly "Remote" (case-sensitive) never
                         // get a list entry either.
-                        item.Status = ConversationItem.Statuses.Blocked;
-                        item.UserResponse = ConversationItem.UserResponses.UncategorizedApprove;
+                        item.Status = ConversationItem.Statuses.Block;
+                        item.UserResponse = ConversationItem.UserResponses.Once;
+                        database.UpdatePendingConverstation(item);
                     }
                     else if (!ConversationItemVMs.Where(c => c.Item.Id == item.Id).Any())
                     {
@@ -167,8 +168,8 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
             // from.
             List<ConversationItemViewModel> itemsToUpdate = ConversationItemVMs.Where(v => string.Compare(v.Item.ProcessName, vm.Item.ProcessName, true) == 0).ToList();
 
-            ConversationItem.Statuses status = ConversationItem.Statuses.Allowed;
-            ConversationItem.UserResponses response = ConversationItem.UserResponses.TrustedProcessApproved;
+            ConversationItem.Statuses status = ConversationItem.Statuses.Allow;
+            ConversationItem.UserResponses response = ConversationItem.UserResponses.Trust;
 
             using (var configuration = new Configuration())
             {
@@ -209,14 +210,14 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
             // Process current list to be sure we have all conversation items up to date.
             ProcessConversations();
 
-            // One-off choices are recorded as UncategorizedApprove; a remembered choice uses
-            // UncategorizedDeny whether it allows or blocks.
-            ConversationItem.UserResponses response = ConversationItem.UserResponses.UncategorizedApprove;
+            // One-off choices are recorded as Once; a remembered choice uses Always whether it
+            // allows or blocks.
+            ConversationItem.UserResponses response = ConversationItem.UserResponses.Once;
 
             items.Add(vm);
             if (vm.RememberChoice)
             {
-                response = ConversationItem.UserResponses.UncategorizedDeny;
+                response = ConversationItem.UserResponses.Always;
 
                 var scanner = new Scanner();
                 scanner.ScanRegistry();
@@ -235,11 +236,11 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
                         {
                             string extensionFilter = string.Format("*{0}", fe.Extension);
 
-                            if (status == ConversationItem.Statuses.Allowed)
+                            if (status == ConversationItem.Statuses.Allow)
                             {
                                 configuration.AddAllowedProgram(vm.Item.ProcessName, extensionFilter);
                             }
-                            else if (status == ConversationItem.Statuses.Blocked)
+                            else if (status == ConversationItem.Statuses.Block)
                             {
                                 configuration.AddBlockedProgram(vm.Item.ProcessName, extensionFilter);
                             }
@@ -251,11 +252,11 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
                         // only that one extension.
                         string extensionFilter = string.Format("*{0}", extension);
 
-                        if (status == ConversationItem.Statuses.Allowed)
+                        if (status == ConversationItem.Statuses.Allow)
                         {
                             configuration.AddAllowedProgram(vm.Item.ProcessName, extensionFilter);
                         }
-                        else if (status == ConversationItem.Statuses.Blocked)
+                        else if (status == ConversationItem.Statuses.Block)
                         {
                             configuration.AddBlockedProgram(vm.Item.ProcessName, extensionFilter);
                         }
@@ -290,7 +291,7 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
             if (!(param is ConversationItemViewModel)) return;
             {
                 ConversationItemViewModel vm = (ConversationItemViewModel)param;
-                UpdateConversationItem(vm, ConversationItem.Statuses.Allowed);
+                UpdateConversationItem(vm, ConversationItem.Statuses.Allow);
             }
         }
         
@@ -304,7 +305,7 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
             if (!(param is ConversationItemViewModel)) return;
             {
                 ConversationItemViewModel vm = (ConversationItemViewModel)param;
-                UpdateConversationItem(vm, ConversationItem.Statuses.Blocked);
+                UpdateConversationItem(vm, ConversationItem.Statuses.Block);
             }
         }
         
@@ -323,11 +324,12 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
         private void FSWatcher_FileChanged(object sender, FileSystemEventArgs e)
         {
             // Only a path equal to the database file name, compared case-insensitively, triggers a
-            // reload. The event arrives on a worker thread, so the reload is posted to the
-            // window's dispatcher, which owns the collection.
+            // reload. The driver may still be writing, so each change restarts the timer, which
+            // reloads once the file has been quiet for its interval.
             if (0 == string.Compare(e.FullPath, SQLiteConversationDatabase.ConversationDatabaseFileName, true))
             {
-                Dispatcher.BeginInvoke((Action) (() => ProcessConversations()));
+                _fsWatcherUpdateTimer.Stop();
+                _fsWatcherUpdateTimer.Start();
             }
         }
 
