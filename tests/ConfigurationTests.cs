@@ -1,6 +1,7 @@
 using System.Linq;
 using Xunit;
 using ZALLAFEN.PrivacyFence;
+using ZALLAFEN.PrivacyFence.Models;
 
 public class ConfigurationTests
 {
@@ -114,5 +115,18 @@ public class ConfigurationTests
             Assert.Empty(app.AllowedExtensions);
             Assert.Equal(new[] { "*.docx" }, configuration.GetProtectedFileTypes().Select(e => e.Extension));
         }
+    }
+
+    [Fact]
+    public void DropAllTablesDropsTheTablesThatRulesReference()
+    {
+        using (var database = new SQLiteSettingsDatabase())
+        {
+            database.AddAllowedProgram(@"C:\Apps\Word.exe", "*.doc");
+            database.DropAllTables();
+        }
+
+        using (var configuration = new Configuration())
+            Assert.Empty(configuration.GetTrustedApplications());
     }
 }

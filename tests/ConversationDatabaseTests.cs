@@ -1,4 +1,5 @@
 using System;
+using System.Data.SQLite;
 using System.Linq;
 using Xunit;
 using ZALLAFEN.PrivacyFence.Models;
@@ -101,5 +102,33 @@ public class ConversationDatabaseTests
             new ColumnInfo { Name = "TimeStamp", Type = typeof(DateTime) });
 
         Assert.Throws<InvalidCastException>(() => new SQLiteConversationDatabase());
+    }
+
+    [Fact]
+    public void TheSchemaCheckThrowsWhenTheDatabaseRefusesAColumn()
+    {
+        using (var database = new SQLiteConversationDatabase())
+            Assert.Throws<SQLiteException>(() => database.AddTableColumn("Conversation", "Key", typeof(int), true));
+    }
+
+    [Fact]
+    public void ADateColumnsDefaultReadsBackAsADate()
+    {
+        using (var database = new SQLiteBase())
+        {
+            database.Open(SQLiteConversationDatabase.ConversationDatabaseFileName);
+            database.VerifyDatabaseStructure(new[] { new TableInfo { Name = "Log", Columns = new[] { new ColumnInfo { Name = "Name", Type = typeof(string) }, new ColumnInfo { Name = "Seen", Type = typeof(DateTime) } } } });
+            database.AddTableRow("Log", new { Name = "Paint" });
+
+            using (var cmd = database.CreateCommand())
+            {
+                cmd.CommandText = "SELECT Seen FROM Log";
+                using (var reader = cmd.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(DateTime.MinValue, reader.GetDateTime(0));
+                }
+            }
+        }
     }
 }

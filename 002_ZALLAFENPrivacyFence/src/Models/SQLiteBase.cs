@@ -102,8 +102,7 @@ namespace ZALLAFEN.PrivacyFence.Models
         /// <param name="tables">The tables as they SHOULD be in the database.</param>
         public void VerifyDatabaseStructure(TableInfo[] tables)
         {
-            // Checked up front so a closed connection fails loudly here instead of every later
-            // statement failing silently inside the ExecuteNonQuery helpers.
+            // Checked up front so a closed connection fails here, before any table is looked at.
             if (!IsOpen())
                 throw new InvalidOperationException("The database must be opened before the structure can be verified");
 
@@ -168,8 +167,6 @@ namespace ZALLAFEN.PrivacyFence.Models
                     // Every new table starts with an autoincrementing Id column, so an Id entry in
                     // ColumnInfo is found by ColumnExists and skipped.
                     cmd.CommandText = String.Format("CREATE TABLE {0} (Id INTEGER PRIMARY KEY AUTOINCREMENT UNIQUE)", QuoteIdentifier(tableName));
-                    // Errors are swallowed by ExecuteNonQuery, so true means the table was missing
-                    // before, not that it was created.
                     ExecuteNonQuery(cmd);
                 }
 
@@ -199,7 +196,9 @@ namespace ZALLAFEN.PrivacyFence.Models
         {
             using (var cmd = CreateCommand())
             {
-                cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table'";
+                // Newest first, so that the tables holding references go before the tables they
+                // reference; SQLite's own tables, such as sqlite_sequence, can't be dropped.
+                cmd.CommandText = "SELECT name FROM sqlite_master WHERE type='table' AND name NOT LIKE 'sqlite_%' ORDER BY rowid DESC";
                 var dt = GetDataTable(cmd);
                 // The table list is read in full into the DataTable before any table is dropped,
                 // so dropping does not disturb the query being read.
@@ -315,8 +314,8 @@ namespace ZALLAFEN.PrivacyFence.Models
         /// <param name="tableName">The name of the table to add the column to.</param>
         /// <param name="columnName">The name of the column to add.</param>
         /// <param name="columnType">The type of column to add.</param>
-        /// <param name="primaryKey">Whether this is a primary key or not. If true, this 
-        /// column will be marked as the PRIMARY KEY in database</param>
+        /// <param name="primaryKey">Whether this is a primary key or not. SQLite can't add a
+        /// PRIMARY KEY column to an existing table, so true throws unless the column exists.</param>
         public void AddTableColumn(string tableName, string columnName, Type columnType, bool primaryKey)
         {
             AddTableColumn(tableName, new ColumnInfo
@@ -500,36 +499,17 @@ namespace ZALLAFEN.PrivacyFence.Models
 
         protected int ExecuteNonQuery(string sql)
         {
-            // -1 means the statement threw. 0 means it ran but changed no rows.
-            int rows = -1;
-
-            try
+            // A statement that the database rejects throws to the caller. 0 means it ran but
+            // changed no rows.
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, _connection))
             {
-                using (SQLiteCommand cmd = new SQLiteCommand(sql, _connection))
-                {
-                    rows = cmd.ExecuteNonQuery();
-                }
+                return cmd.ExecuteNonQuery();
             }
-            catch (Exception)
-            {
-            }
-
-            return rows;
         }
 
         protected int ExecuteNonQuery(SQLiteCommand cmd)
         {
-            int rows = -1;
-
-            try
-            {
-                rows = cmd.ExecuteNonQuery();
-            }
-            catch (Exception)
-            {
-            }
-
-            return rows;
+            return cmd.ExecuteNonQuery();
         }
 
         protected string ExecuteScalar(string sql)
@@ -633,9 +613,8 @@ namespace ZALLAFEN.PrivacyFence.Models
 
             if (newtype == typeof(System.DateTime))
             {
-                // Formatted with the current culture, so the stored default text depends on the
-                // machine's regional settings.
-                defaultValue = DateTime.MinValue.ToString();
+                // The form that SQLite and its provider read as a date, whatever the culture.
+                defaultValue = DateTime.MinValue.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 return "DATETIME";
             }
 

@@ -122,8 +122,7 @@ namespace ZALLAFEN.PrivacyFence.Models
             {
                 cmd.CommandText = "UPDATE Conversation SET Status = @status, UserResponse = @userResponse WHERE Id = @id";
                 cmd.Parameters.AddWithValue("@status", item.Status.ToString());
-                // UserResponse must not be null, since ToString is called on it. A failed update
-                // is swallowed without notice.
+                // UserResponse must not be null, since ToString is called on it.
                 cmd.Parameters.AddWithValue("@userResponse", item.UserResponse.ToString());
                 cmd.Parameters.AddWithValue("@id", item.Id);
 
