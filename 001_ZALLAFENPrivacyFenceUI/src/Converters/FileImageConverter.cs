@@ -141,9 +141,9 @@ namespace ZALLAFEN.PrivacyFence.UI.Converters
                 lIcon = FileTypeImage.IconFromShell(fileSpec, FileTypeImage.SystemIconSize.Small);
             }
 
-            // convert to bitmapsource
-            Bitmap bmp = lIcon.ToBitmap();
-
+            // convert to bitmapsource; the icon and the bitmap are released once converted
+            using (lIcon)
+            using (Bitmap bmp = lIcon.ToBitmap())
             // The GDI+ bitmap goes through PNG in memory to become a WPF image. OnLoad decodes
             // fully before the stream is disposed. Freeze lets one cached bitmap be shared by
             // every binding.

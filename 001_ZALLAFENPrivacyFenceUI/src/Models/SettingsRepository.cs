@@ -233,6 +233,7 @@ namespace ZALLAFEN.PrivacyFence.UI.Models
 
 			// Add trusted applications
 			var trustedApplications = configuration.GetTrustedApplications();
+			configuration.Dispose();
 			foreach (var application in trustedApplications)
 			{
 				bool addedNewFileType = false;
@@ -318,7 +319,11 @@ namespace ZALLAFEN.PrivacyFence.UI.Models
 			saveWorker.RunWorkerCompleted += (s, e) =>
 			{
 				this.IsSaving = false;
-				this.HasChanges = false;
+				// A failed save leaves the edits unsaved and tells the user why.
+				if (e.Error != null)
+					MessageBox.Show(e.Error.Message, (Application.Current as App).Name, MessageBoxButton.OK, MessageBoxImage.Error);
+				else
+					this.HasChanges = false;
 				this.MonitorDatabaseForChanges();
 
 				if (completedAction != null)

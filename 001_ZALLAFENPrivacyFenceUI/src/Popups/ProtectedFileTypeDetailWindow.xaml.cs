@@ -87,6 +87,8 @@ namespace ZALLAFEN.PrivacyFence.UI.Popups
                     program.IsSelected = false;
                 }
                 program.PropertyChanged += new PropertyChangedEventHandler(Program_PropertyChanged);
+                // The programs outlive the dialog, so the handler goes when it closes.
+                Closed += (s, e) => program.PropertyChanged -= Program_PropertyChanged;
             }
             Loaded += this.ProtectedFileTypeDetailWindow_Loaded;
         }

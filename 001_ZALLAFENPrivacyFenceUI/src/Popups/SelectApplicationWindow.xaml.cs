@@ -87,6 +87,8 @@ namespace ZALLAFEN.PrivacyFence.UI.Popups
                     }
                     AcceptCommand.CanExecute(null);
                 });
+                // The scanner's programs outlive the dialog, so the handler goes when it closes.
+                Closed += (s, e) => program.PropertyChanged -= propertyChange;
             }
             // IsSelectable is cleared before IsSelected is set. In the other order the handler
             // would add already-trusted programs to SelectedPrograms. They then show as checked

@@ -37,6 +37,8 @@ namespace ZALLAFEN.PrivacyFence.UI.Popups
                 type.IsSelected = allowedTypes.Contains(type);
                 // Attached after IsSelected is set, so opening the dialog is no modification.
                 type.PropertyChanged += FileType_PropertyChanged;
+                // The file types outlive the dialog, so the handler goes when it closes.
+                Closed += (s, e) => type.PropertyChanged -= FileType_PropertyChanged;
             }
             Loaded += TrustedApplicationDetailWindow_Loaded;
         }

@@ -26,11 +26,12 @@ namespace ZALLAFEN.PrivacyFence.UI.Popups {
 			this.AcceptCommand = new DelegateCommand(OnAccept, CanAccept);
 			this.CancelCommand = new DelegateCommand(OnCancel, CanCancel);
 			foreach (var type in Scanner.FileTypes) {
+				PropertyChangedEventHandler propertyChange = null;
 				// The FileType objects are shared through the App's Scanner, so selection state is
 				// reset each time the dialog opens.
 				type.IsSelected = false;
 				type.IsSelectable = true;
-				type.PropertyChanged += (s,e) => {
+				type.PropertyChanged += (propertyChange = (s,e) => {
 					if (e.PropertyName == "IsSelected") {
 						FileType ft = (FileType)s;
 						// Only selectable types are tracked, so locked (already protected) types
@@ -44,7 +45,9 @@ namespace ZALLAFEN.PrivacyFence.UI.Popups {
 						}
 					}
 					AcceptCommand.CanExecute(null);
-				};
+				});
+				// The scanner's file types outlive the dialog, so the handler goes when it closes.
+				Closed += (s, e) => type.PropertyChanged -= propertyChange;
 			}
 
 			foreach (var type in (Repository.ProtectedFileTypeTiles.Select(t => t.FileType)).ToList()) {
