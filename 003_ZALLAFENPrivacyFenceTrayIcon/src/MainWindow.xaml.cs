@@ -38,10 +38,11 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
             // alone does not trigger a reload.
             _fsWatcher = new FileSystemWatcher(SQLiteConversationDatabase.ConversationDatabasePath, "conversation.fdb") {NotifyFilter = NotifyFilters.LastWrite};
             _fsWatcher.Changed += FSWatcher_FileChanged;
-            _fsWatcher.EnableRaisingEvents = true;
 
             _fsWatcherUpdateTimer = new System.Timers.Timer(250) { AutoReset = false };
             _fsWatcherUpdateTimer.Elapsed += UpdateWaitTimer_Elapsed;
+            // Enabled once the timer that its handler restarts exists.
+            _fsWatcher.EnableRaisingEvents = true;
 
             // Set after the commands are assigned: those properties raise no change notification,
             // so bindings must first read them once they hold their values.
@@ -263,8 +264,9 @@ namespace ZALLAFEN.PrivacyFence.TrayIcon
                     }
                 }
 
-                // Add any other items in the list with the same extension.
-                IEnumerable<ConversationItemViewModel> others = ConversationItemVMs.Where(v => string.Compare(Path.GetExtension(v.Item.FileName), Path.GetExtension(vm.Item.FileName), true) == 0);
+                // Add any other items in the list of the same program with the same extension,
+                // which the rule now covers.
+                IEnumerable<ConversationItemViewModel> others = ConversationItemVMs.Where(v => string.Compare(v.Item.ProcessName, vm.Item.ProcessName, true) == 0 && string.Compare(Path.GetExtension(v.Item.FileName), Path.GetExtension(vm.Item.FileName), true) == 0);
                 // The match is case-insensitive and includes vm itself, so vm is updated twice;
                 // the second Remove finds nothing. The query is enumerated here, before any
                 // removals.
