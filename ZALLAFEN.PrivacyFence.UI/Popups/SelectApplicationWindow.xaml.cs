@@ -72,16 +72,15 @@ namespace ZALLAFEN.PrivacyFence.UI.Popups
                 {
                     if (e.PropertyName == "IsSelected")
                     {
-                        Program changedProgram = (Program)s;
                         if (program.IsSelectable)
                         {
                             if (program.IsSelected)
                             {
-                                SelectedPrograms.Add(changedProgram);
+                                SelectedPrograms.Add(program);
                             }
                             else
                             {
-                                SelectedPrograms.Remove(changedProgram);
+                                SelectedPrograms.Remove(program);
                             }
                         }
                     }

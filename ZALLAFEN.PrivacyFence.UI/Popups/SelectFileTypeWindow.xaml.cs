@@ -33,14 +33,13 @@ namespace ZALLAFEN.PrivacyFence.UI.Popups {
 				type.IsSelectable = true;
 				type.PropertyChanged += (propertyChange = (s,e) => {
 					if (e.PropertyName == "IsSelected") {
-						FileType ft = (FileType)s;
 						// Only selectable types are tracked, so locked (already protected) types
 						// never enter SelectedFileTypes and never enable OK.
 						if (type.IsSelectable) {
 							if (type.IsSelected) {
-								SelectedFileTypes.Add(ft);
+								SelectedFileTypes.Add(type);
 							} else {
-								SelectedFileTypes.Remove(ft);
+								SelectedFileTypes.Remove(type);
 							}
 						}
 					}
