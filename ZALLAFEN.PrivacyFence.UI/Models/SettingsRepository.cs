@@ -416,13 +416,13 @@ namespace ZALLAFEN.PrivacyFence.UI.Models
 
 		public FileTypeTile AddProtectedFileType(FileType type, bool addAssociatedPrograms)
 		{
-			var realType = (from t in ProtectedFileTypeTiles
+			var typeTile = (from t in ProtectedFileTypeTiles
 							where t.FileType == type
 							select t).FirstOrDefault();
-			if (realType == null)
+			if (typeTile == null)
 			{
-				realType = new FileTypeTile(type);
-				ProtectedFileTypeTiles.Add(realType);
+				typeTile = new FileTypeTile(type);
+				ProtectedFileTypeTiles.Add(typeTile);
 				this.HasChanges = true;
 			}
 
@@ -434,7 +434,7 @@ namespace ZALLAFEN.PrivacyFence.UI.Models
 				}
 			}
 
-			return realType;
+			return typeTile;
 		}
 
 		public void RemoveProtectedFileType(FileTypeTile tile)
